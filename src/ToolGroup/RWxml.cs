@@ -1,0 +1,28 @@
+using System;
+using System.Xml;
+
+namespace ToolGroup
+{
+    /// <summary>
+    /// 读取程序目录下的配置文件 Config.xml，每个键一个元素
+    /// </summary>
+    public class RWxml
+    {
+        string m_path = AppDomain.CurrentDomain.BaseDirectory + "Config.xml";
+
+        /// <summary>
+        /// 键不存在或为空时返回 ""
+        /// </summary>
+        public string ReadValue(string key)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(m_path);
+            XmlElement node = doc.DocumentElement[key];
+            if (node == null)
+            {
+                return "";
+            }
+            return node.InnerText;
+        }
+    }
+}
