@@ -70,8 +70,11 @@ namespace MarkCSharp
             }
             //创建线程执行串口
             open();
-            Thread _bfthread = new Thread(new ThreadStart(_tempcom_DataReceived));
-            _bfthread.Start(); 
+            if (_tempcom.IsOpen)
+            {
+                Thread _bfthread = new Thread(new ThreadStart(_tempcom_DataReceived));
+                _bfthread.Start(); 
+            }
 
             // open() clears B_Ready when the port fails, so it must run before this check; ready
             // is raised only if both the card and the port came up.
@@ -236,7 +239,7 @@ namespace MarkCSharp
                 button1.Text = "停止自动打标";
                 button1.BackColor = System.Drawing.Color.Green;
 
-                if (MainWork == null)
+                if (MainWork == null || !MainWork.IsAlive)
                 {
                     MainWork = new Thread(new ThreadStart(Dowork));
                     MainWork.IsBackground = true;
