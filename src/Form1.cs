@@ -239,13 +239,14 @@ namespace MarkCSharp
                 button1.Text = "停止自动打标";
                 button1.BackColor = System.Drawing.Color.Green;
 
+                // Set before the thread starts: Dowork returns at once while it is false.
+                enableMark = true;
                 if (MainWork == null || !MainWork.IsAlive)
                 {
                     MainWork = new Thread(new ThreadStart(Dowork));
                     MainWork.IsBackground = true;
                     MainWork.Start();
                 }
-                enableMark = true;
                 LogTools.WriteLog.ShowMessageToList("开始自动打标", true);
                
                

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Xml;
 
 namespace ToolGroup
@@ -8,7 +9,7 @@ namespace ToolGroup
     /// </summary>
     public class RWxml
     {
-        string m_path = AppDomain.CurrentDomain.BaseDirectory + "Config.xml";
+        string m_path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config.xml");
 
         /// <summary>
         /// 键不存在或为空时返回 ""
