@@ -21,7 +21,7 @@ socat_pid=$!
 trap 'kill $socat_pid' EXIT
 while [ ! -e COM1 ] || [ ! -e ctrl ]; do sleep 0.1; done
 if [ "$1" = test ]; then
-    LD_PRELOAD=$PWD/libptymodem.so dotnet test "$root/tests/MarkCSharp.Tests" --no-build
+    LD_PRELOAD=$PWD/libptymodem.so dotnet test "$root/tests/MarkCSharp.Tests" --no-build --logger "console;verbosity=normal"
 else
     LD_PRELOAD=$PWD/libptymodem.so mono MarkCSharp.exe
 fi
