@@ -12,7 +12,7 @@ namespace LogTools
     {
         static ListBox m_listBox;
         static readonly object m_fileLock = new object();
-        public static readonly string LogPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
+        static readonly string m_logPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
 
         public static void BindListBox(ListBox listBox)
         {
@@ -24,12 +24,12 @@ namespace LogTools
         /// </summary>
         public static void SetSaveMonth(int month)
         {
-            if (!Directory.Exists(LogPath))
+            if (!Directory.Exists(m_logPath))
             {
                 return;
             }
             DateTime limit = DateTime.Today.AddMonths(-month);
-            foreach (string file in Directory.GetFiles(LogPath, "*.log"))
+            foreach (string file in Directory.GetFiles(m_logPath, "*.log"))
             {
                 DateTime day;
                 if (DateTime.TryParseExact(Path.GetFileNameWithoutExtension(file), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out day) && day < limit)
@@ -61,8 +61,8 @@ namespace LogTools
             {
                 lock (m_fileLock)
                 {
-                    Directory.CreateDirectory(LogPath);
-                    File.AppendAllText(Path.Combine(LogPath, now.ToString("yyyy-MM-dd") + ".log"), line + Environment.NewLine);
+                    Directory.CreateDirectory(m_logPath);
+                    File.AppendAllText(Path.Combine(m_logPath, now.ToString("yyyy-MM-dd") + ".log"), line + Environment.NewLine);
                 }
             }
         }

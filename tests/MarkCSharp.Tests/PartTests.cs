@@ -27,9 +27,9 @@ namespace MarkCSharp.Tests
         [Fact]
         public void SetSaveMonthDeletesOnlyOlderLogs()
         {
-            Directory.CreateDirectory(WriteLog.LogPath);
-            string old = Path.Combine(WriteLog.LogPath, DateTime.Today.AddMonths(-7).ToString("yyyy-MM-dd") + ".log");
-            string kept = Path.Combine(WriteLog.LogPath, DateTime.Today.AddMonths(-5).ToString("yyyy-MM-dd") + ".log");
+            Directory.CreateDirectory(Station.LogDir);
+            string old = Path.Combine(Station.LogDir, DateTime.Today.AddMonths(-7).ToString("yyyy-MM-dd") + ".log");
+            string kept = Path.Combine(Station.LogDir, DateTime.Today.AddMonths(-5).ToString("yyyy-MM-dd") + ".log");
             File.WriteAllText(old, "");
             File.WriteAllText(kept, "");
             WriteLog.SetSaveMonth(6);

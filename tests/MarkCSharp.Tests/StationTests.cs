@@ -19,6 +19,7 @@ namespace MarkCSharp.Tests
     /// </summary>
     public class Station : IDisposable
     {
+        public const string LogDir = "Log"; // beside the exe, which is the tests' current folder
         public Form1 Form;
         public SerialPort Controller;
 
@@ -183,7 +184,7 @@ namespace MarkCSharp.Tests
                 return (string)list.Items[list.Items.Count - 1];
             }));
             Assert.EndsWith("测试日志", last);
-            string day = Path.Combine(WriteLog.LogPath, DateTime.Now.ToString("yyyy-MM-dd") + ".log");
+            string day = Path.Combine(Station.LogDir, DateTime.Now.ToString("yyyy-MM-dd") + ".log");
             Assert.Contains(last, File.ReadAllText(day));
         }
     }
