@@ -117,6 +117,26 @@ namespace MarkCSharp.Tests
         }
 
         [Fact]
+        public void StartWithoutComPortStaysUpAndNotReady()
+        {
+            // The program run from a folder with no COM1: once its message is answered, it must stay up.
+            string folder = Path.Combine(Path.GetTempPath(), "MarkCSharp-nocom");
+            Directory.CreateDirectory(folder);
+            File.Delete(Path.Combine(folder, "MarkEzd-out.txt"));
+            Process program = Process.Start(new ProcessStartInfo("mono", "\"" + Path.GetFullPath("MarkCSharp.exe") + "\"") { UseShellExecute = false, WorkingDirectory = folder });
+            try
+            {
+                Process.Start(new ProcessStartInfo("sh", "-c \"xdotool mousemove --window $(timeout 30 xdotool search --sync --onlyvisible --name '^OK$' | head -1) 10 10 click 1\"") { UseShellExecute = false }).WaitForExit();
+                Assert.False(program.WaitForExit(3000), "program ended");
+                Assert.False(File.Exists(Path.Combine(folder, "MarkEzd-out.txt")), "ready raised");
+            }
+            finally
+            {
+                program.Kill();
+            }
+        }
+
+        [Fact]
         public void LoadTemplateAnswersAndShowsPath()
         {
             Assert.Equal("GA,OK", m_station.Ask("GA,A"));
