@@ -121,18 +121,22 @@ namespace MarkCSharp.Tests
         {
             // The program run from a folder with no COM1: once its message is answered, it must stay up.
             string folder = Path.Combine(Path.GetTempPath(), "MarkCSharp-nocom");
+            string outputs = Path.Combine(folder, "MarkEzd-out.txt");
             Directory.CreateDirectory(folder);
-            File.Delete(Path.Combine(folder, "MarkEzd-out.txt"));
+            File.Delete(outputs);
             Process program = Process.Start(new ProcessStartInfo("mono", "\"" + Path.GetFullPath("MarkCSharp.exe") + "\"") { UseShellExecute = false, WorkingDirectory = folder });
             try
             {
                 Process.Start(new ProcessStartInfo("sh", "-c \"xdotool mousemove --window $(timeout 30 xdotool search --sync --onlyvisible --name '^OK$' | head -1) 10 10 click 1\"") { UseShellExecute = false }).WaitForExit();
                 Assert.False(program.WaitForExit(3000), "program ended");
-                Assert.False(File.Exists(Path.Combine(folder, "MarkEzd-out.txt")), "ready raised");
+                Assert.False(File.Exists(outputs), "ready raised");
             }
             finally
             {
-                program.Kill();
+                if (!program.HasExited) // else Kill throws and hides the failure above
+                {
+                    program.Kill();
+                }
             }
         }
 
