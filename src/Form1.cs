@@ -163,9 +163,9 @@ namespace MarkCSharp
                                 // header characters and the CR: "GA,abc\r" (length 7) gives
                                 // Substring(3, 3) = "abc". The Length > 4 check keeps the payload
                                 // at least one character long.
-                                string templateMane = strData.Substring(3, strData.Length - 4);
-                                LogTools.WriteLog.ShowMessageToList("收到服务端加载模板：" + templateMane, true);
-                                myLoadFile(templateMane); //加载模板
+                                string templateName = strData.Substring(3, strData.Length - 4);
+                                LogTools.WriteLog.ShowMessageToList("收到服务端加载模板：" + templateName, true);
+                                myLoadFile(templateName); //加载模板
                             }
                             else if(strData.Substring(0, 2) == "C2")    //操作替换文本
                             {
@@ -312,11 +312,11 @@ namespace MarkCSharp
 
         }
 
-        private void myLoadFile (string templateMane)
+        private void myLoadFile (string templateName)
         {
             // The configured path is joined without a separator, so "加载路径" must end with one:
             // "dir\" + "A" gives "dir\A.ezd".
-            string fullPath = strFileName + templateMane + ".ezd";
+            string fullPath = strFileName + templateName + ".ezd";
 
             //打印出当前正在便衣的模板名
             this.txtPath.Invoke(

@@ -11,7 +11,7 @@ namespace MarkEzd
     public static class MarkJcz
     {
         [DllImport("MarkEzd.dll", CharSet = CharSet.Unicode)]
-        static extern int lmc1_Initial(string strEzCadPath, bool bTestMode, IntPtr hOwenWnd);
+        static extern int lmc1_Initial(string strEzCadPath, bool bTestMode, IntPtr hOwnerWnd);
         [DllImport("MarkEzd.dll", CharSet = CharSet.Unicode)]
         static extern int lmc1_LoadEzdFile(string strFileName);
         [DllImport("MarkEzd.dll", CharSet = CharSet.Unicode)]
