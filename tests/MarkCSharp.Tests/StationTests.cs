@@ -127,7 +127,9 @@ namespace MarkCSharp.Tests
             Process program = Process.Start(new ProcessStartInfo("mono", "\"" + Path.GetFullPath("MarkCSharp.exe") + "\"") { UseShellExecute = false, WorkingDirectory = folder });
             try
             {
-                Process.Start(new ProcessStartInfo("sh", "-c \"xdotool mousemove --window $(timeout 30 xdotool search --sync --onlyvisible --name '^OK$' | head -1) 10 10 click 1\"") { UseShellExecute = false }).WaitForExit();
+                Process click = Process.Start(new ProcessStartInfo("sh", "-c \"w=$(timeout 30 xdotool search --sync --onlyvisible --name '^OK$' | head -1) && [ -n \\\"$w\\\" ] && xdotool mousemove --window $w 10 10 click 1\"") { UseShellExecute = false });
+                click.WaitForExit();
+                Assert.True(click.ExitCode == 0, "message not answered"); // else a missing message would pass as staying up
                 Assert.False(program.WaitForExit(3000), "program ended");
                 Assert.False(File.Exists(outputs), "ready raised");
             }
